@@ -1,0 +1,19 @@
+using Calbenex.DAL.Entities;
+using Calbenex.Interfaces.Database;
+using System.Data;
+
+namespace Calbenex.DAL.Providers
+{
+    /// <summary>
+    /// DataAccess provider for the Log entity; no operation is called yet.
+    /// </summary>
+    public class LogProvider : IProvider<Log>
+    {
+        private readonly IDbConnection _connection;
+
+        public LogProvider(IDbConnection connection)
+        {
+            _connection = connection;
+        }
+    }
+}

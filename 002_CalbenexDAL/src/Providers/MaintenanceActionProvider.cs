@@ -1,0 +1,19 @@
+using Calbenex.DAL.Entities;
+using Calbenex.Interfaces.Database;
+using System.Data;
+
+namespace Calbenex.DAL.Providers
+{
+    /// <summary>
+    /// DataAccess provider for the MaintenanceAction entity; no operation is called yet.
+    /// </summary>
+    public class MaintenanceActionProvider : IProvider<MaintenanceAction>
+    {
+        private readonly IDbConnection _connection;
+
+        public MaintenanceActionProvider(IDbConnection connection)
+        {
+            _connection = connection;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Calbenex.Interfaces.BusinessLayer.Systems
+{
+    public interface IMachineInfo
+    {
+        string Email { get; }
+        string BasePath { get; }
+        ISystemInfo SystemInfo { get; }
+    }
+}

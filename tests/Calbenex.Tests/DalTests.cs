@@ -1,0 +1,167 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Threading.Tasks;
+using Calbenex.DAL.Database.Sqlite;
+using Calbenex.DAL.Entities;
+using Calbenex.DAL.Extensions;
+using Calbenex.DAL.Providers;
+using Calbenex.Entity.Serialization;
+using Dapper;
+using Duplicati.Library.Interface;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+namespace Calbenex.Tests
+{
+    public class DalTests
+    {
+        [Fact]
+        public async Task MigratingCreatesTheSchemaOnceAtVersionZero()
+        {
+            var backEnd = await new TestBackEnd().MigratedAsync();
+            var connection = backEnd.Get<SqliteConnection>();
+
+            Assert.True(System.IO.File.Exists(backEnd.Settings.DatabasePath()));
+            Assert.Equal(0, await connection.GetCurrentDbVersion());
+            var tables = connection.Query<string>("SELECT name FROM sqlite_master WHERE type = 'table'").ToList();
+            foreach (var table in new[] { "Backup", "Schedule", "Source", "Filter", "Option", "Metadata", "Alert", "Notification", "ErrorLog" })
+                Assert.Contains(table, tables);
+
+            await backEnd.Get<Calbenex.DAL.Database.IDatabaseMigrator>().MigrateAsync();
+            Assert.Equal(1, connection.QuerySingle<long>("SELECT COUNT(*) FROM Version"));
+            Assert.Equal(0, await connection.GetCurrentDbVersion());
+        }
+
+        [Fact]
+        public async Task AnEncryptedDatabaseCannotBeReadWithoutItsPassword()
+        {
+            var backEnd = await new TestBackEnd("secret").MigratedAsync();
+            var path = backEnd.Settings.DatabasePath();
+
+            using (var withPassword = new SqliteConnection($"Data Source={path};Password=secret"))
+            {
+                withPassword.Open();
+                Assert.Equal(0, await withPassword.GetCurrentDbVersion());
+            }
+            using var without = new SqliteConnection($"Data Source={path}");
+            without.Open();
+            await Assert.ThrowsAsync<UserInformationException>(() => without.GetCurrentDbVersion());
+        }
+
+        private class ScriptedMigrator : BaseSqliteDatabaseMigrator
+        {
+            private readonly Type _scripts;
+            public ScriptedMigrator(SqliteConnection connection, Type scripts) : base(connection) => _scripts = scripts;
+            protected override Type _manifestType => _scripts;
+        }
+
+        private static SqliteConnection NewDatabase()
+        {
+            var connection = new SqliteConnection($"Data Source={System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".sqlite")};Pooling=False");
+            connection.Open();
+            return connection;
+        }
+
+        [Fact]
+        public async Task NumberedScriptsRunInOrderPastTheCurrentVersion()
+        {
+            var connection = NewDatabase();
+            await new ScriptedMigrator(connection, typeof(Migrations.Good.Scripts)).MigrateAsync();
+
+            Assert.Equal(new[] { "two", "three after two" }, connection.Query<string>("SELECT Name FROM Steps ORDER BY rowid"));
+            Assert.Equal(3, await connection.GetCurrentDbVersion());
+
+            connection.Execute("UPDATE Version SET Version = 4");
+            await Assert.ThrowsAsync<UserInformationException>(() => new ScriptedMigrator(connection, typeof(Migrations.Good.Scripts)).MigrateAsync());
+        }
+
+        [Fact]
+        public async Task AFailingScriptLeavesTheDatabaseAsItWas()
+        {
+            var connection = NewDatabase();
+            var migrator = new ScriptedMigrator(connection, typeof(Migrations.Bad.Scripts));
+
+            var error = await Assert.ThrowsAsync<Exception>(() => migrator.MigrateAsync());
+
+            Assert.Contains("Missing", error.Message);
+            Assert.Equal(0, connection.QuerySingle<long>("SELECT COUNT(*) FROM Steps"));
+            Assert.Equal(0, await connection.GetCurrentDbVersion());
+            Assert.Single(System.IO.Directory.GetFiles(System.IO.Path.GetDirectoryName(connection.DataSource), System.IO.Path.GetFileNameWithoutExtension(connection.DataSource) + "*"));
+        }
+
+        [Fact]
+        public async Task NotificationsHideArchivedRowsAndThrowWhenMissing()
+        {
+            var backEnd = await new TestBackEnd().MigratedAsync();
+            var notifications = backEnd.Get<NotificationProvider>();
+            var id = await notifications.AddAsync(new Notification { Type = NotificationType.Warning, Title = "t", Timestamp = 1 });
+
+            await notifications.ArchiveAsync(id);
+
+            Assert.Empty(await notifications.GetAllAsync());
+            Assert.Equal(NotificationType.Warning, (await notifications.GetAllAsync(true)).Single().Type);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => notifications.GetAsync(id));
+            Assert.True((await notifications.GetAsync(id, true)).IsArchieved);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => notifications.GetAsync(id + 1, true));
+        }
+
+        [Fact]
+        public async Task SettingAServerSettingReplacesItsValue()
+        {
+            var backEnd = await new TestBackEnd().MigratedAsync();
+            var settings = backEnd.Get<SettingProvider>();
+
+            await settings.SetServerSettingAsync(new NamedSetting("user-email", "a@example.org"));
+            await settings.SetServerSettingAsync(new NamedSetting("user-email", "b@example.org"));
+
+            Assert.Equal("b@example.org", await settings.GetServerSettingAsync("user-email"));
+            Assert.Single(await settings.GetAsync(SettingProvider.SERVER_SETTINGS_ID));
+            Assert.Null(await settings.GetGlobalBackupSettingAsync("user-email"));
+        }
+
+        private class NamedSetting : Calbenex.Interfaces.BusinessLayer.Entities.ISetting
+        {
+            public NamedSetting(string name, string value) { Name = name; Value = value; }
+            public string Filter => "";
+            public string Name { get; }
+            public string Value { get; set; }
+        }
+
+        [Fact]
+        public async Task SchedulesMatchWholeBackupTagsOnly()
+        {
+            var backEnd = await new TestBackEnd().MigratedAsync();
+            var connection = backEnd.Get<IDbConnection>();
+            connection.Execute("INSERT INTO Backup (ID, Name, TargetURL, Enabled) VALUES (1, 'one', 'file:///a', 0), (12, 'twelve', 'file:///b', 1)");
+            var schedules = backEnd.Get<ScheduleProvider>();
+            await schedules.CreateAsync(new Schedule { Tags = "ID=1", Repeat = "1D" });
+
+            Assert.Empty(await schedules.GetByBackupStatusAsync(true));
+            Assert.Equal("ID=1", (await schedules.GetByBackupStatusAsync(false)).Single().Tags);
+        }
+
+        [Fact]
+        public async Task ErrorLogPagesWalkFromTheNewest()
+        {
+            var backEnd = await new TestBackEnd().MigratedAsync();
+            var connection = backEnd.Get<IDbConnection>();
+            foreach (var n in Enumerable.Range(1, 5))
+                connection.Execute("INSERT INTO ErrorLog (BackupID, Message, Timestamp) VALUES (0, @Message, @Timestamp)", new { Message = "m" + n, Timestamp = "2026-01-0" + n });
+            var errors = backEnd.Get<ErrorLogProvider>();
+
+            Assert.Equal(new[] { "m5", "m4" }, (await errors.GetAsync(2, 0)).Select(e => e.Message));
+            Assert.Equal(new[] { "m3", "m2" }, (await errors.GetAsync(2, 2)).Select(e => e.Message));
+        }
+    }
+}
+
+namespace Calbenex.Tests.Migrations.Good
+{
+    internal class Scripts { }
+}
+
+namespace Calbenex.Tests.Migrations.Bad
+{
+    internal class Scripts { }
+}

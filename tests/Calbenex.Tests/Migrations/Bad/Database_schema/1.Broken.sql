@@ -1,0 +1,2 @@
+INSERT INTO Steps (Name) VALUES ('one');
+INSERT INTO Missing (Name) VALUES ('fails');

@@ -1,0 +1,1 @@
+INSERT INTO Steps (Name) VALUES ('two');

@@ -1,0 +1,3 @@
+CREATE TABLE Version (Version INTEGER NOT NULL);
+CREATE TABLE Steps (Name TEXT NOT NULL);
+INSERT INTO Version (Version) VALUES (1);
