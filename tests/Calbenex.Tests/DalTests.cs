@@ -133,12 +133,12 @@ namespace Calbenex.Tests
         {
             var backEnd = await new TestBackEnd().MigratedAsync();
             var connection = backEnd.Get<IDbConnection>();
-            connection.Execute("INSERT INTO Backup (ID, Name, TargetURL, Enabled) VALUES (1, 'one', 'file:///a', 0), (12, 'twelve', 'file:///b', 1)");
+            connection.Execute("INSERT INTO Backup (ID, Name, TargetURL, Enabled) VALUES (1, 'one', 'file:///a', 1), (12, 'twelve', 'file:///b', 0)");
             var schedules = backEnd.Get<ScheduleProvider>();
-            await schedules.CreateAsync(new Schedule { Tags = "ID=1", Repeat = "1D" });
+            await schedules.CreateAsync(new Schedule { Tags = "ID=12", Repeat = "1D" });
 
             Assert.Empty(await schedules.GetByBackupStatusAsync(true));
-            Assert.Equal("ID=1", (await schedules.GetByBackupStatusAsync(false)).Single().Tags);
+            Assert.Equal("ID=12", (await schedules.GetByBackupStatusAsync(false)).Single().Tags);
         }
 
         [Fact]

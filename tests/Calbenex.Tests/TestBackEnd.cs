@@ -5,6 +5,7 @@ using Calbenex.DAL.Database;
 using Calbenex.DAL.Extensions;
 using Calbenex.Interfaces;
 using Calbenex.Interfaces.DependencyInjections;
+using CalbeNex.BusinessLayer.Extensions;
 
 namespace Calbenex.Tests
 {
@@ -22,7 +23,7 @@ namespace Calbenex.Tests
             Settings.Database.UseEncryption = password != null;
             Settings.Database.Password = password;
             Directory.CreateDirectory(Settings.DataFolder);
-            Services.InitDal(Settings);
+            Services.InitDal(Settings).InitBusinessLayer(Settings);
         }
 
         public T Get<T>() => Services.Get<T>();

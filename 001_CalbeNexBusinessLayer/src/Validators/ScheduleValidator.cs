@@ -1,0 +1,25 @@
+using Calbenex.DAL.Providers;
+using Calbenex.Interfaces.BusinessLayer.Entities;
+using Calbenex.Interfaces.BusinessLayer.Validators;
+using System.Threading.Tasks;
+
+namespace CalbeNex.BusinessLayer.Validators
+{
+    /// <summary>
+    /// A schedule is valid when Repeat or Rule is given.
+    /// </summary>
+    internal class ScheduleValidator : IValidator<ISchedule>
+    {
+        private readonly ScheduleProvider _scheduleProvider;
+
+        public ScheduleValidator(ScheduleProvider scheduleProvider)
+        {
+            _scheduleProvider = scheduleProvider;
+        }
+
+        public Task<bool> ValidateAsync(ISchedule model)
+        {
+            return Task.FromResult(!string.IsNullOrWhiteSpace(model.Repeat) || !string.IsNullOrWhiteSpace(model.Rule));
+        }
+    }
+}

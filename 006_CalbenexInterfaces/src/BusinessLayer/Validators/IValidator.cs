@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Calbenex.Interfaces.BusinessLayer.Validators
+{
+    public interface IValidator<T>
+    {
+        Task<bool> ValidateAsync(T model);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Calbenex.Interfaces.Serialization
+{
+    public interface ISerializer<T>
+    {
+        T Deserialize(string content);
+    }
+}
