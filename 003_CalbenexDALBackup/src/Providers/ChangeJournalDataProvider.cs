@@ -45,7 +45,7 @@ namespace Calbenex.DAL.Backup.Providers
                 @"
                 INSERT INTO ChangeJournalData
                 (FilesetID, VolumeName, JournalID, NextUSN, ConfigHash)
-                VALUES (@FilesetID, @VolumeName, @JournalID, @NextUSN, @ConfigHash)
+                VALUES (@FilesetID, @VolumeName, @JournalID, @NextUsn, @ConfigHash)
             ",
                 param: changeJournalData
             );
@@ -67,7 +67,7 @@ namespace Calbenex.DAL.Backup.Providers
             await _connection.ExecuteAsync(
                 @"
                 UPDATE ChangeJournalData
-                SET NextUSN = @NextUSN
+                SET NextUSN = @NextUsn
                 WHERE FilesetID = @FilesetID
                     AND VolumeName = @VolumeName
                     AND JournalID = @JournalID

@@ -106,9 +106,9 @@ namespace Calbenex.DAL.Backup.Providers
         /// <param name="filesetId">Fileset ID.</param>
         public async Task<long> SizeAsync(long filesetId)
         {
-            // SUM over no rows gives NULL, which comes back as 0 through the long default; folders
+            // SUM over no rows gives NULL, which is read as a null long and returned as 0; folders
             // and symlinks are left out by the same marker IDs.
-            return await _connection.QueryFirstOrDefaultAsync<long>(
+            return await _connection.QueryFirstOrDefaultAsync<long?>(
                 @"
                 SELECT SUM(Blockset.Length)
                 FROM FileLookup, FilesetEntry, Blockset
@@ -123,7 +123,7 @@ namespace Calbenex.DAL.Backup.Providers
                     Folder_Blockset_Id = -100L,
                     Symlink_blockset_Id = -200L
                 }
-            );
+            ) ?? 0;
         }
 
         /// <summary>
