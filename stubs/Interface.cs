@@ -16,12 +16,9 @@ namespace Duplicati.Library.Interface
     /// </summary>
     public class UserInformationException : Exception
     {
-        public string HelpID { get; }
-
         public UserInformationException(string message, string helpId, Exception innerException = null)
             : base(message, innerException)
         {
-            HelpID = helpId;
         }
     }
 

@@ -19,7 +19,6 @@ namespace Duplicati.Library.Utility
         /// -1 when the URL names no port.
         /// </summary>
         public int Port { get; }
-        public string Query { get; }
         private readonly string _userInfo;
 
         /// <summary>
@@ -36,7 +35,7 @@ namespace Duplicati.Library.Utility
 
             var rest = url.Substring(schemeEnd + 3);
             var queryStart = rest.IndexOf('?');
-            Query = queryStart < 0 ? "" : rest.Substring(queryStart + 1);
+            var query = queryStart < 0 ? "" : rest.Substring(queryStart + 1);
             rest = queryStart < 0 ? rest : rest.Substring(0, queryStart);
 
             var pathStart = rest.IndexOf('/');
@@ -51,7 +50,7 @@ namespace Duplicati.Library.Utility
             Port = colon >= 0 && int.TryParse(authority.Substring(colon + 1), out var port) ? port : -1;
             Host = Port >= 0 ? authority.Substring(0, colon) : authority;
 
-            QueryParameters = HttpUtility.ParseQueryString(Query);
+            QueryParameters = HttpUtility.ParseQueryString(query);
         }
 
         public Uri(string scheme, string host, string path, string query, string username, string password, int port)
