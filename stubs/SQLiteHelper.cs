@@ -52,10 +52,7 @@ namespace Duplicati.Library.SQLiteHelper
             public void ChangePassword(string password)
             {
                 using var cmd = CreateCommand();
-                cmd.CommandText = "SELECT quote($password)";
-                cmd.Parameters.AddWithValue("$password", password ?? "");
-                cmd.CommandText = "PRAGMA rekey = " + (string)cmd.ExecuteScalar();
-                cmd.Parameters.Clear();
+                cmd.CommandText = "PRAGMA rekey = '" + (password ?? "").Replace("'", "''") + "'";
                 cmd.ExecuteNonQuery();
             }
         }

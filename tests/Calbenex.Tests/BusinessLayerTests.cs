@@ -112,6 +112,9 @@ namespace Calbenex.Tests
             await notifications.ArchiveAsync(id);
             Assert.Empty(await notifications.GetAllAsync());
             Assert.Single(await notifications.GetAllAsync(true));
+            await Assert.ThrowsAsync<InvalidOperationException>(() => notifications.GetAsync(id));
+            Assert.True((await notifications.GetAsync(id, true)).IsArchieved);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => notifications.GetAsync(id + 1, true));
 
             await notifications.MarkAsSeenAsync(id);
             Assert.True((await notifications.GetAsync(id, true)).HasBeenSeen);
@@ -149,8 +152,11 @@ namespace Calbenex.Tests
             var settings = backEnd.Get<IServerSettingsManager>();
             var provider = backEnd.Get<SettingProvider>();
 
+            await settings.SetServerSettingAsync("user-email", "a@example.org");
             await settings.SetServerSettingAsync("user-email", "admin@example.org");
             Assert.Equal("admin@example.org", await settings.GetServerSettingAsync("user-email"));
+            Assert.Single(await settings.GetAsync(SettingProvider.SERVER_SETTINGS_ID));
+            Assert.Null(await settings.GetGlobalBackupSettingAsync("user-email"));
             Assert.Null(await settings.GetSshKey());
 
             var keyPath = await settings.StoreSshKey("PRIVATE KEY");
@@ -164,13 +170,15 @@ namespace Calbenex.Tests
         }
 
         [Fact]
-        public async Task ErrorLogPagesThroughTheManager()
+        public async Task ErrorLogPagesWalkFromTheNewest()
         {
             var backEnd = await new TestBackEnd().MigratedAsync();
-            foreach (var n in Enumerable.Range(1, 3))
+            foreach (var n in Enumerable.Range(1, 5))
                 backEnd.Get<IDbConnection>().Execute("INSERT INTO ErrorLog (BackupID, Message, Timestamp) VALUES (0, @Message, @Timestamp)", new { Message = "m" + n, Timestamp = "2026-01-0" + n });
+            var errors = backEnd.Get<IErrorLogManager>();
 
-            Assert.Equal(new[] { "m2", "m1" }, (await backEnd.Get<IErrorLogManager>().GetErrorLogAsync(2, 1)).Select(e => e.Message));
+            Assert.Equal(new[] { "m5", "m4" }, (await errors.GetErrorLogAsync(2, 0)).Select(e => e.Message));
+            Assert.Equal(new[] { "m3", "m2" }, (await errors.GetErrorLogAsync(2, 2)).Select(e => e.Message));
         }
 
         [Fact]

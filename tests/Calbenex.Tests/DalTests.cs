@@ -6,7 +6,6 @@ using Calbenex.DAL.Database.Sqlite;
 using Calbenex.DAL.Entities;
 using Calbenex.DAL.Extensions;
 using Calbenex.DAL.Providers;
-using Calbenex.Entity.Serialization;
 using Dapper;
 using Duplicati.Library.Interface;
 using Microsoft.Data.Sqlite;
@@ -91,44 +90,6 @@ namespace Calbenex.Tests
         }
 
         [Fact]
-        public async Task NotificationsHideArchivedRowsAndThrowWhenMissing()
-        {
-            var backEnd = await new TestBackEnd().MigratedAsync();
-            var notifications = backEnd.Get<NotificationProvider>();
-            var id = await notifications.AddAsync(new Notification { Type = NotificationType.Warning, Title = "t", Timestamp = 1 });
-
-            await notifications.ArchiveAsync(id);
-
-            Assert.Empty(await notifications.GetAllAsync());
-            Assert.Equal(NotificationType.Warning, (await notifications.GetAllAsync(true)).Single().Type);
-            await Assert.ThrowsAsync<InvalidOperationException>(() => notifications.GetAsync(id));
-            Assert.True((await notifications.GetAsync(id, true)).IsArchieved);
-            await Assert.ThrowsAsync<InvalidOperationException>(() => notifications.GetAsync(id + 1, true));
-        }
-
-        [Fact]
-        public async Task SettingAServerSettingReplacesItsValue()
-        {
-            var backEnd = await new TestBackEnd().MigratedAsync();
-            var settings = backEnd.Get<SettingProvider>();
-
-            await settings.SetServerSettingAsync(new NamedSetting("user-email", "a@example.org"));
-            await settings.SetServerSettingAsync(new NamedSetting("user-email", "b@example.org"));
-
-            Assert.Equal("b@example.org", await settings.GetServerSettingAsync("user-email"));
-            Assert.Single(await settings.GetAsync(SettingProvider.SERVER_SETTINGS_ID));
-            Assert.Null(await settings.GetGlobalBackupSettingAsync("user-email"));
-        }
-
-        private class NamedSetting : Calbenex.Interfaces.BusinessLayer.Entities.ISetting
-        {
-            public NamedSetting(string name, string value) { Name = name; Value = value; }
-            public string Filter => "";
-            public string Name { get; }
-            public string Value { get; set; }
-        }
-
-        [Fact]
         public async Task SchedulesMatchWholeBackupTagsOnly()
         {
             var backEnd = await new TestBackEnd().MigratedAsync();
@@ -139,19 +100,6 @@ namespace Calbenex.Tests
 
             Assert.Empty(await schedules.GetByBackupStatusAsync(true));
             Assert.Equal("ID=12", (await schedules.GetByBackupStatusAsync(false)).Single().Tags);
-        }
-
-        [Fact]
-        public async Task ErrorLogPagesWalkFromTheNewest()
-        {
-            var backEnd = await new TestBackEnd().MigratedAsync();
-            var connection = backEnd.Get<IDbConnection>();
-            foreach (var n in Enumerable.Range(1, 5))
-                connection.Execute("INSERT INTO ErrorLog (BackupID, Message, Timestamp) VALUES (0, @Message, @Timestamp)", new { Message = "m" + n, Timestamp = "2026-01-0" + n });
-            var errors = backEnd.Get<ErrorLogProvider>();
-
-            Assert.Equal(new[] { "m5", "m4" }, (await errors.GetAsync(2, 0)).Select(e => e.Message));
-            Assert.Equal(new[] { "m3", "m2" }, (await errors.GetAsync(2, 2)).Select(e => e.Message));
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Calbenex.DAL.Providers
             {
                 BackupID = backupId,
                 Recipient = a.Recipient,
-                TriggerLevels = string.Join(Environment.NewLine, a.TriggerLevels ?? Enumerable.Empty<string>())
+                TriggerLevels = string.Join(Environment.NewLine, a.TriggerLevels)
             });
 
             return await _connection.ExecuteAsync("INSERT INTO Alert (BackupID, Recipient, TriggerLevels) VALUES (@BackupID, @Recipient, @TriggerLevels)", rows);
