@@ -135,12 +135,13 @@ namespace Calbenex.Tests
             Assert.Equal(new[] { DayOfWeek.Monday, DayOfWeek.Friday }, stored.AllowedDays);
             Assert.Empty(await schedules.GetByBackupStatusAsync());
 
-            var changed = new ScheduleBuilder().ID(stored.ID).Tags(new[] { $"ID={id}" }).Repeat("2D").Rule("")
+            var changed = new ScheduleBuilder().ID(stored.ID).Tags(new[] { $"ID={id}", "nightly" }).Repeat("2D").Rule("")
                 .Time(new DateTime(2026, 2, 1, 0, 0, 0, DateTimeKind.Utc)).LastRun(stored.LastRun).Build();
             Assert.Equal(1, await schedules.UpdateAsync(changed));
 
             var updated = (await schedules.GetByBackupStatusAsync(false)).Single();
             Assert.Equal("2D", updated.Repeat);
+            Assert.Equal(new[] { $"ID={id}", "nightly" }, updated.Tags);
             Assert.Equal(new DateTime(2026, 2, 1, 0, 0, 0, DateTimeKind.Utc), updated.Time);
             Assert.Null(updated.AllowedDays);
         }

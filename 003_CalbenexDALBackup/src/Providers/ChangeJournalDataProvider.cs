@@ -45,7 +45,7 @@ namespace Calbenex.DAL.Backup.Providers
                 @"
                 INSERT INTO ChangeJournalData
                 (FilesetID, VolumeName, JournalID, NextUSN, ConfigHash)
-                VALUES (@FilesetID, @VolumeName, @JournalID, @NextUsn, @ConfigHash)
+                VALUES (@FilesetID, @VolumeName, @JournalID, @NextUSN, @ConfigHash)
             ",
                 param: changeJournalData
             );
@@ -67,7 +67,7 @@ namespace Calbenex.DAL.Backup.Providers
             await _connection.ExecuteAsync(
                 @"
                 UPDATE ChangeJournalData
-                SET NextUSN = @NextUsn
+                SET NextUSN = @NextUSN
                 WHERE FilesetID = @FilesetID
                     AND VolumeName = @VolumeName
                     AND JournalID = @JournalID

@@ -65,7 +65,7 @@ namespace CalbeNex.BusinessLayer.Entities.Backups
                 LastRun = Timeparser.Int64ToDateTime(model.LastRun),
                 Rule = model.Rule,
                 Repeat = model.Repeat,
-                Tags = model.Tags.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).ToArray(),
+                Tags = model.Tags.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToArray(),
                 Time = Timeparser.Int64ToDateTime(model.Time)
             };
         }
