@@ -172,14 +172,14 @@ namespace Calbenex.Tests
         public async Task ChangeJournalDataIsCreatedAndUpdated()
         {
             var journals = new ChangeJournalDataProvider(_db);
-            var data = new ChangeJournalData { FilesetID = 1, VolumeName = "C:", JournalID = 5, NextUsn = 100, ConfigHash = "cfg" };
+            var data = new ChangeJournalData { FilesetID = 1, VolumeName = "C:", JournalID = 5, NextUSN = 100, ConfigHash = "cfg" };
 
             var id = await journals.CreateAsync(data);
-            data.NextUsn = 250;
+            data.NextUSN = 250;
             await journals.UpdateAync(data);
 
             var stored = (await journals.GetForFilesetAsync(1)).Single();
-            Assert.Equal((id, 250L, "C:"), (stored.ID, stored.NextUsn, stored.VolumeName));
+            Assert.Equal((id, 250L, "C:"), (stored.ID, stored.NextUSN, stored.VolumeName));
         }
 
         private static RemoteVolume Volume(string name, string type, string state, long grace = 0)

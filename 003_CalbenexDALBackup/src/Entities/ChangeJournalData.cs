@@ -11,7 +11,7 @@ namespace Calbenex.DAL.Backup.Entities
         public long FilesetID { get; set; }
         public string VolumeName { get; set; }
         public long JournalID { get; set; }
-        public long NextUsn { get; set; }
+        public long NextUSN { get; set; }
         public string ConfigHash { get; set; }
     }
 }
