@@ -7,12 +7,10 @@ namespace Calbenex.Interfaces.BusinessLayer.Entities
     /// </summary>
     public interface IBackup
     {
-        string ID { get; }
         string Name { get; }
         string Description { get; }
         string[] Tags { get; }
         string TargetURL { get; set; }
-        string TargetFolderPathPrefix { get; }
         string DBPath { get; set; }
         bool Enabled { get; set; }
         string[] Sources { get; }
@@ -20,6 +18,5 @@ namespace Calbenex.Interfaces.BusinessLayer.Entities
         ICollection<ISetting> Settings { get; }
         IFilter[] Filters { get; }
         IDictionary<string, string> Metadata { get; }
-        bool IsTemporary { get; }
     }
 }

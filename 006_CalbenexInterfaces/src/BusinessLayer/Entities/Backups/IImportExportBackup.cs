@@ -8,7 +8,6 @@ namespace Calbenex.Interfaces.BusinessLayer.Entities.Backups
     /// </summary>
     public interface IImportExportBackup
     {
-        string CreatedByVersion { get; }
         IBackup Backup { get; }
         ISchedule Schedule { get; }
         IDictionary<string, string> DisplayNames { get; }
