@@ -9,7 +9,7 @@ namespace Duplicati.Library.Utility
 {
     public static class Utility
     {
-        private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        internal static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         /// <summary>
         /// Whole seconds since 1970-01-01 UTC; a local or unspecified time is taken as local.
@@ -51,6 +51,6 @@ namespace Duplicati.Library.Utility
         /// The inverse of <see cref="Utility.NormalizeDateTimeToEpochSeconds"/>, as a UTC time.
         /// </summary>
         public static DateTime Int64ToDateTime(long seconds)
-            => new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(seconds);
+            => Utility.Epoch.AddSeconds(seconds);
     }
 }

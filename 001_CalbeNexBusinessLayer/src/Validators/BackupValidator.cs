@@ -13,12 +13,10 @@ namespace CalbeNex.BusinessLayer.Validators
     internal class BackupValidator : IValidator<IBackup>
     {
         private readonly BackupProvider _backupProvider;
-        private readonly SettingProvider _settingProvider;
 
         public BackupValidator(BackupProvider backupProvider, SettingProvider settingProvider)
         {
             _backupProvider = backupProvider;
-            _settingProvider = settingProvider;
         }
 
         public async Task<bool> ValidateAsync(IBackup model)

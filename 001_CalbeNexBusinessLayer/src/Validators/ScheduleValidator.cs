@@ -10,11 +10,8 @@ namespace CalbeNex.BusinessLayer.Validators
     /// </summary>
     internal class ScheduleValidator : IValidator<ISchedule>
     {
-        private readonly ScheduleProvider _scheduleProvider;
-
         public ScheduleValidator(ScheduleProvider scheduleProvider)
         {
-            _scheduleProvider = scheduleProvider;
         }
 
         public Task<bool> ValidateAsync(ISchedule model)

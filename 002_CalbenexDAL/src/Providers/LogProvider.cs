@@ -9,11 +9,8 @@ namespace Calbenex.DAL.Providers
     /// </summary>
     public class LogProvider : IProvider<Log>
     {
-        private readonly IDbConnection _connection;
-
         public LogProvider(IDbConnection connection)
         {
-            _connection = connection;
         }
     }
 }

@@ -9,11 +9,8 @@ namespace Calbenex.DAL.Providers
     /// </summary>
     public class MaintenanceActionProvider : IProvider<MaintenanceAction>
     {
-        private readonly IDbConnection _connection;
-
         public MaintenanceActionProvider(IDbConnection connection)
         {
-            _connection = connection;
         }
     }
 }

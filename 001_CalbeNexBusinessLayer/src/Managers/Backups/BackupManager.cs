@@ -21,10 +21,7 @@ namespace CalbeNex.BusinessLayer.Managers.Backups
     {
         #region Fields
 
-        private readonly IApplicationSettings _applicationSettings;
         private readonly IUnitOfWork _unitOfWork;
-        private readonly IValidator<IBackup> _backupValidator;
-        private readonly IValidator<ISchedule> _scheduleValidator;
 
         #endregion
 
@@ -36,10 +33,7 @@ namespace CalbeNex.BusinessLayer.Managers.Backups
             IValidator<IBackup> backupValidator,
             IValidator<ISchedule> scheduleValidator)
         {
-            _applicationSettings = applicationSettings;
             _unitOfWork = unitOfWork;
-            _backupValidator = backupValidator;
-            _scheduleValidator = scheduleValidator;
         }
 
         #endregion
