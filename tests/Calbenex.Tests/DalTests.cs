@@ -7,7 +7,9 @@ using Calbenex.DAL.Entities;
 using Calbenex.DAL.Extensions;
 using Calbenex.DAL.Providers;
 using Dapper;
+using Calbenex.Interfaces.BusinessLayer.Managers;
 using Duplicati.Library.Interface;
+using Duplicati.Library.Utility;
 using Microsoft.Data.Sqlite;
 using Xunit;
 
@@ -100,6 +102,40 @@ namespace Calbenex.Tests
 
             Assert.Empty(await schedules.GetByBackupStatusAsync(true));
             Assert.Equal("ID=12", (await schedules.GetByBackupStatusAsync(false)).Single().Tags);
+        }
+    }
+
+    [CollectionDefinition(nameof(LegacyImportTests), DisableParallelization = true)]
+    [Collection(nameof(LegacyImportTests))]
+    public class LegacyImportTests
+    {
+        [Fact]
+        public async Task FirstStartImportsTheOlderServerDatabase()
+        {
+            // Every back end looks for an older database under the application-data folder, so
+            // this test points that folder at its own and runs apart from the others.
+            var appData = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "calbenex-" + Guid.NewGuid().ToString("N")));
+            try
+            {
+                var older = await new TestBackEnd().MigratedAsync();
+                await older.Get<IServerSettingsManager>().SetServerSettingAsync("user-email", "admin@example.org");
+                await older.Get<IServerSettingsManager>().SetServerSettingAsync("max-upload-speed", "5MB");
+                older.Get<SqliteConnection>().Close();
+                var legacyPath = System.IO.Path.Combine(Utility.Paths.PotentialLocations().First(), "Duplicati-server.sqlite");
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(legacyPath));
+                System.IO.File.Move(older.Settings.DatabasePath(), legacyPath);
+
+                var settings = (await new TestBackEnd().MigratedAsync()).Get<IServerSettingsManager>();
+
+                Assert.Equal("admin@example.org", await settings.GetServerSettingAsync("user-email"));
+                Assert.Equal("5MB", await settings.GetServerSettingAsync("max-upload-speed"));
+                Assert.False(System.IO.File.Exists(legacyPath));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
+            }
         }
     }
 }
