@@ -89,6 +89,19 @@ namespace Calbenex.Tests
             Assert.Equal(0, connection.QuerySingle<long>("SELECT COUNT(*) FROM Steps"));
             Assert.Equal(0, await connection.GetCurrentDbVersion());
             Assert.Single(System.IO.Directory.GetFiles(System.IO.Path.GetDirectoryName(connection.DataSource), System.IO.Path.GetFileNameWithoutExtension(connection.DataSource) + "*"));
+
+            // Older copies hold every name the migrator tries: no copy can be made, so neither the
+            // database nor those copies are touched.
+            var taken = NewDatabase();
+            var folder = System.IO.Path.GetDirectoryName(taken.DataSource);
+            var name = System.IO.Path.GetFileNameWithoutExtension(taken.DataSource);
+            for (var second = -5; second < 60; second++)
+                System.IO.File.WriteAllText(System.IO.Path.Combine(folder, $"backup {name} {DateTime.Now.AddSeconds(second):yyyyMMddhhmmss}.sqlite"), "older copy");
+
+            await Assert.ThrowsAsync<Exception>(() => new ScriptedMigrator(taken, typeof(Migrations.Bad.Scripts)).MigrateAsync());
+
+            Assert.Equal(0, await taken.GetCurrentDbVersion());
+            Assert.Equal(65, System.IO.Directory.GetFiles(folder, $"backup {name} *").Length);
         }
 
         [Fact]

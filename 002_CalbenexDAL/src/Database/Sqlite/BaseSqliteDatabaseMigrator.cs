@@ -91,8 +91,8 @@ namespace Calbenex.DAL.Database.Sqlite
                     if (!versions.TryGetValue(vno, out var v))
                         v = "";
 
-                    versions[vno] = v +
-                        new StreamReader(_manifestType.Assembly.GetManifestResourceStream(s)).ReadToEnd();
+                    using (var reader = new StreamReader(_manifestType.Assembly.GetManifestResourceStream(s)))
+                        versions[vno] = v + reader.ReadToEnd();
                 }
                 catch
                 {
@@ -134,10 +134,12 @@ namespace Calbenex.DAL.Database.Sqlite
             using (var cmd = _connection.CreateCommand())
             {
                 var backupfile = string.Empty;
+                var backupMade = false;
                 try
                 {
                     backupfile = GenerateBackupFile();
                     File.Copy(_sourcefile, backupfile, false);
+                    backupMade = true;
 
 
                     foreach (var version in versions)
@@ -176,8 +178,16 @@ namespace Calbenex.DAL.Database.Sqlite
                 }
                 catch (Exception ex)
                 {
-                    File.Copy(backupfile, _sourcefile, true);
-                    File.Delete(backupfile);
+                    // Only a copy made here is restored, with the connection closed and out of the
+                    // pool so no open handle is left on the file; it is then opened again.
+                    if (backupMade)
+                    {
+                        _connection.Close();
+                        SqliteConnection.ClearPool(_connection);
+                        File.Copy(backupfile, _sourcefile, true);
+                        File.Delete(backupfile);
+                        _connection.Open();
+                    }
 
                     // CommandText still holds the last statement assigned, so the message names
                     // it.
@@ -185,7 +195,8 @@ namespace Calbenex.DAL.Database.Sqlite
                 }
                 finally
                 {
-                    File.Delete(backupfile);
+                    if (backupMade)
+                        File.Delete(backupfile);
                 }
             }
 
