@@ -20,6 +20,11 @@ namespace Duplicati.Library.Utility
         /// </summary>
         public int Port { get; }
         private readonly string _userInfo;
+        /// <summary>
+        /// The user name and password before the host, decoded; null when the URL names none.
+        /// </summary>
+        public string Username => _userInfo == null ? null : HttpUtility.UrlDecode(_userInfo.Split(':')[0]);
+        public string Password => _userInfo == null || !_userInfo.Contains(':') ? null : HttpUtility.UrlDecode(_userInfo.Substring(_userInfo.IndexOf(':') + 1));
 
         /// <summary>
         /// Parsed once from the query; changes made to it are kept.

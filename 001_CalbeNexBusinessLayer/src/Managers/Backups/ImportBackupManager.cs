@@ -137,8 +137,8 @@ namespace CalbeNex.BusinessLayer.Managers.Backups
 				importedUri.Host,
 				importedUri.Path,
 				query,
-				null,
-				null,
+				importedUri.Username,
+				importedUri.Password,
 				importedUri.Port);
 
 			var connectResult = Connect(fixedTargetUrl, options);
@@ -147,7 +147,7 @@ namespace CalbeNex.BusinessLayer.Managers.Backups
 				return fixedTargetUrl.ToString();
 			}
 
-			if (connectResult.Exception is HostKeyException hostKeyException && !string.IsNullOrWhiteSpace(hostKeyException.AcceptedHostKey))
+			if (connectResult.Exception is HostKeyException hostKeyException && string.IsNullOrWhiteSpace(hostKeyException.AcceptedHostKey))
 			{
 				importedQuery["ssh-fingerprint"] = hostKeyException.ReportedHostKey;
 				query = Uri.BuildUriQuery(importedQuery, "&");
@@ -155,8 +155,8 @@ namespace CalbeNex.BusinessLayer.Managers.Backups
 					importedUri.Host,
 					importedUri.Path,
 					query,
-					null,
-					null,
+					importedUri.Username,
+					importedUri.Password,
 					importedUri.Port);
 
 				connectResult = Connect(fixedTargetUrl, options);
