@@ -51,7 +51,7 @@ namespace CalbeNex.BusinessLayer.Managers
         public async Task<int> UpdateAsync(ISchedule schedule)
         {
             var transaction = _unitOfWork.BeginTransaction();
-            var commited = false;
+            var committed = false;
 
             try
             {    
@@ -60,13 +60,13 @@ namespace CalbeNex.BusinessLayer.Managers
                 
                 
                 transaction.Commit();
-                commited = true;
+                committed = true;
 
                 return result;
             }
             finally
             {
-                if (!commited)
+                if (!committed)
                 {
                     transaction.Rollback();    
                 }

@@ -6,6 +6,7 @@ using Calbenex.Interfaces.BusinessLayer.Managers;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CalbeNex.BusinessLayer.Entities.Backups;
+using CalbeNex.BusinessLayer.Entities.Backups.Enums;
 using System.IO;
 using Duplicati.Library.Utility;
 using System;
@@ -89,7 +90,7 @@ namespace CalbeNex.BusinessLayer.Managers
         /// <returns>The wanted backup ssh key.</returns>
         public async Task<string> GetSshKey()
         {
-            var backupPath = await _settingProvider.GetGlobalBackupSettingAsync("ssh-keyfile");
+            var backupPath = await _settingProvider.GetGlobalBackupSettingAsync(Settings.SSH_KEY_FILEPATH);
             
             if (string.IsNullOrEmpty(backupPath))
             {

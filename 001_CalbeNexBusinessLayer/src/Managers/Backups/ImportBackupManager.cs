@@ -8,12 +8,12 @@ using Duplicati.Library.Interface;
 using Duplicati.Library.Utility;
 using Calbenex.DAL.Providers;
 using Calbenex.Interfaces;
-using Calbenex.Interfaces.BusinessLayer.Entities;
 using Calbenex.Interfaces.BusinessLayer.Entities.Backups;
 using Calbenex.Interfaces.BusinessLayer.Managers;
 using Calbenex.Interfaces.BusinessLayer.Validators;
 using Calbenex.Interfaces.Database;
 using Calbenex.Interfaces.Serialization;
+using CalbeNex.BusinessLayer.Entities.Backups.Enums;
 using Uri = Duplicati.Library.Utility.Uri;
 
 namespace CalbeNex.BusinessLayer.Managers.Backups
@@ -78,27 +78,24 @@ namespace CalbeNex.BusinessLayer.Managers.Backups
 			
 			model.Backup.DBPath = System.IO.Path.Combine(_applicationSettings.DataFolder, System.IO.Path.GetFileName(model.Backup.DBPath));
 			
-			var backup = (IBackup)model.Backup;
-			var targetUr = await FixImportedUriWithCurrentServerAsync(model.Backup.TargetURL);
-			
-			backup.TargetURL = targetUr;
+			model.Backup.TargetURL = await FixImportedUriWithCurrentServerAsync(model.Backup.TargetURL);
 			model.Backup.Enabled = false;
 			
 			var transaction = _unitOfWork.BeginTransaction();
-			var commited = false;
+			var committed = false;
 
 			try
 			{
 				var result = await _backupManager.DoAddAsync(model.Backup, model.Schedule);
 				
 				transaction.Commit();
-				commited = true;
+				committed = true;
 
 				return result;
 			}
 			finally
 			{
-				if (!commited)
+				if (!committed)
 				{
 					transaction.Rollback();
 				}
@@ -115,7 +112,7 @@ namespace CalbeNex.BusinessLayer.Managers.Backups
 		{
 			var importedUri = new Uri(targetURL);
 
-			var defaultUriString = await _settingProvider.GetServerSettingAsync("default-backup-targeturl");
+			var defaultUriString = await _settingProvider.GetServerSettingAsync(Settings.DEFAULT_BACKUP_TARGETURL);
 			var serverBackupDefaultUri = new Uri(defaultUriString);
 
 			var importedQuery = importedUri.QueryParameters;
@@ -126,7 +123,7 @@ namespace CalbeNex.BusinessLayer.Managers.Backups
 
 			var options = new Dictionary<string, string>();
 
-			var sshKeyPath = await _settingProvider.GetGlobalBackupSettingAsync("ssh-keyfile");
+			var sshKeyPath = await _settingProvider.GetGlobalBackupSettingAsync(Settings.SSH_KEY_FILEPATH);
 			if (!string.IsNullOrEmpty(sshKeyPath))
 			{
 				options.Add("ssh-keyfile", sshKeyPath);
