@@ -76,12 +76,7 @@ namespace Calbenex.DAL.Extensions
         {
             // The factory ignores the container and opens a connection on the first resolve; the
             // connection is open when returned.
-            serviceCollection.Register<IDbConnection, SqliteConnection>(() =>
-            {
-                var connection = CreateConnection(applicationSettings);
-
-                return connection;
-            });
+            serviceCollection.Register<IDbConnection, SqliteConnection>(() => CreateConnection(applicationSettings));
 
             serviceCollection.Register<DbLegacyImporter>(services =>
             {

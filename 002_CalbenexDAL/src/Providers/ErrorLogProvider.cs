@@ -66,7 +66,7 @@ namespace Calbenex.DAL.Providers
         /// <summary>
         /// pagesize is passed as a bound parameter; in SQLite a negative LIMIT means no limit.
         /// </summary>
-        private async Task<IEnumerable<ErrorLog>> GetErrors(int pagesize = 10, int offset = 0)
+        private async Task<IEnumerable<ErrorLog>> GetErrors(int pagesize = DEFAULT_LIMIT, int offset = 0)
         {
             return (await _connection.QueryAsync<ErrorLog>(
                 SELECT_COMMON_QUERY + 

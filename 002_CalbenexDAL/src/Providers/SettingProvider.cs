@@ -132,7 +132,7 @@ namespace Calbenex.DAL.Providers
         {
             // Every row is stamped with the given backupId, ignoring any BackupID carried by the
             // input; Filter, Name and Value are copied as they are.
-            var ss = settings.Select(s => new Setting
+            var rows = settings.Select(s => new Setting
             {
                 BackupID = backupId,
                 Filter = s.Filter,
@@ -142,7 +142,7 @@ namespace Calbenex.DAL.Providers
 
             // Dapper runs the insert once per element and adds up the counts, so three settings
             // give 3 and an empty collection gives 0 with no statement run.
-            return await _connection.ExecuteAsync("INSERT INTO Option (BackupID, Filter, \"Name\", \"Value\") VALUES (@BackupID, @Filter, @Name, @Value)", ss);
+            return await _connection.ExecuteAsync("INSERT INTO Option (BackupID, Filter, \"Name\", \"Value\") VALUES (@BackupID, @Filter, @Name, @Value)", rows);
         }
 
         /// <summary>

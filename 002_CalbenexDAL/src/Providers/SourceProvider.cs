@@ -63,14 +63,14 @@ namespace Calbenex.DAL.Providers
         {
             // Each path becomes one row under backupId; duplicate paths are inserted as separate
             // rows by this code.
-            var ss = sources.Select(s => new Source
+            var rows = sources.Select(s => new Source
             {
                 BackupID = backupId,
                 Path = s
             });
 
             // Runs once per path and returns the total row count, so an empty collection gives 0.
-            return await _connection.ExecuteAsync(@"INSERT INTO Source (BackupID, Path) VALUES (@BackupID, @Path)", ss);
+            return await _connection.ExecuteAsync(@"INSERT INTO Source (BackupID, Path) VALUES (@BackupID, @Path)", rows);
         }
 
         /// <summary>

@@ -130,7 +130,7 @@ namespace Calbenex.DAL.Database.Sqlite
         }
         private async Task Migrate(Dictionary<string, IComparable> preparserVars, SortedDictionary<int, string> versions)
         {
-            int dbverion = -1;
+            int dbversion = -1;
             using (var cmd = _connection.CreateCommand())
             {
                 var backupfile = string.Empty;
@@ -165,14 +165,14 @@ namespace Calbenex.DAL.Database.Sqlite
                         
                         // Conditions in later scripts see the version just applied.
                         preparserVars["db_version"] = version.Key;
-                        dbverion = version.Key;
+                        dbversion = version.Key;
                     }
 
                     // The version row is written once, after every script and hook for every
                     // version has succeeded.
-                    if (dbverion > -1)
+                    if (dbversion > -1)
                     {
-                        cmd.CommandText = string.Format("Update version SET Version = {0}", dbverion);
+                        cmd.CommandText = string.Format("Update version SET Version = {0}", dbversion);
                         await cmd.ExecuteNonQueryAsync();
                     }
                 }
