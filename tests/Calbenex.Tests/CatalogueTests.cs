@@ -176,7 +176,7 @@ namespace Calbenex.Tests
 
             var id = await journals.CreateAsync(data);
             data.NextUSN = 250;
-            await journals.UpdateAync(data);
+            await journals.UpdateAsync(data);
 
             var stored = (await journals.GetForFilesetAsync(1)).Single();
             Assert.Equal((id, 250L, "C:"), (stored.ID, stored.NextUSN, stored.VolumeName));

@@ -60,7 +60,7 @@ namespace Calbenex.DAL.Backup.Providers
         /// </summary>
         /// <param name="changeJournalData">Change journal data to update.</param>
         /// <returns></returns>
-        public async Task UpdateAync(ChangeJournalData changeJournalData)
+        public async Task UpdateAsync(ChangeJournalData changeJournalData)
         {
             // Rows are matched on fileset, volume name and journal ID, and only NextUSN changes;
             // if the row is missing, nothing is updated and nothing is inserted.

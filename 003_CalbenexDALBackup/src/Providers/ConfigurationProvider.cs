@@ -51,12 +51,11 @@ namespace Calbenex.DAL.Backup.Providers
         /// <param name="key">Key.</param>
         public async Task<bool> Exists(string key)
         {
-            // A count of 2 or more still means true; the int result is widened to long.
-            long tmp = await _connection.QueryFirstOrDefaultAsync<int>(
+            // A count of 2 or more still means true.
+            return await _connection.QueryFirstOrDefaultAsync<int>(
                 @"SELECT COUNT(*) FROM Configuration WHERE ""Key"" = @Key",
                 param: new { Key = key }
-            );
-            return tmp != 0;
+            ) != 0;
         }
 
         /// <summary>

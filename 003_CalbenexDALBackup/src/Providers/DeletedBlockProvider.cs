@@ -24,7 +24,7 @@ namespace Calbenex.DAL.Backup.Providers
         {
             // A block still in use is one referenced by some blockset entry or whose hash is a
             // blocklist hash; every other block is unreferenced.
-            string deletedIdBlockQuery =
+            string usedBlockIdsQuery =
                 @"
                 SELECT DISTINCT BlockID AS BlockID
                     FROM BlocksetEntry
@@ -46,7 +46,7 @@ namespace Calbenex.DAL.Backup.Providers
                     , Size
                     , VolumeID
                 FROM Block
-                WHERE ID NOT IN (" + deletedIdBlockQuery + @")
+                WHERE ID NOT IN (" + usedBlockIdsQuery + @")
             "
             );
 
@@ -55,7 +55,7 @@ namespace Calbenex.DAL.Backup.Providers
             await _connection.ExecuteAsync(
                 @"
                 DELETE FROM Block
-                WHERE ID NOT IN (" + deletedIdBlockQuery + @")
+                WHERE ID NOT IN (" + usedBlockIdsQuery + @")
             "
             );
         }

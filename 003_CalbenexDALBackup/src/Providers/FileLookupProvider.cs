@@ -76,8 +76,8 @@ namespace Calbenex.DAL.Backup.Providers
                 param: new
                 {
                     FilesetId = filesetId,
-                    Folder_Blockset_Id = -100L,
-                    Symlink_blockset_Id = -200L
+                    Folder_Blockset_Id = Blockset.FOLDER_BLOCKSET_ID,
+                    Symlink_blockset_Id = Blockset.SYMLINK_BLOCKSET_ID
                 }
             );
         }
@@ -120,8 +120,8 @@ namespace Calbenex.DAL.Backup.Providers
                 param: new
                 {
                     FilesetId = filesetId,
-                    Folder_Blockset_Id = -100L,
-                    Symlink_blockset_Id = -200L
+                    Folder_Blockset_Id = Blockset.FOLDER_BLOCKSET_ID,
+                    Symlink_blockset_Id = Blockset.SYMLINK_BLOCKSET_ID
                 }
             ) ?? 0;
         }

@@ -37,7 +37,7 @@ namespace Calbenex.DAL.Backup.Providers.RemoteVolumes
             string tmp_metadataFilesetTable = await this.FillTempMetadataToDeleteTable(tmp_blocksetIdsTable);
             // Entries go before FileLookup because their selection joins FileLookup rows.
             await this.DeleteFilesetEntries(tmp_volumeIdsTable, tmp_blocksetIdsTable, tmp_metadataFilesetTable);
-            await this.DeleteFilesetLookup(tmp_blocksetIdsTable, tmp_metadataFilesetTable);
+            await this.DeleteFileLookup(tmp_blocksetIdsTable, tmp_metadataFilesetTable);
             await this.DeleteMetadataset(tmp_blocksetIdsTable);
             await this.DeleteBlockset(tmp_blocksetIdsTable);
             await this.DeleteBlocksetEntries(tmp_blocksetIdsTable);
@@ -190,7 +190,7 @@ namespace Calbenex.DAL.Backup.Providers.RemoteVolumes
         /// <summary>
         /// Must run after DeleteFilesetEntries, whose queries join these FileLookup rows.
         /// </summary>
-        private async Task DeleteFilesetLookup(string tmp_blocksetIdsTable, string tmp_metadataFilesetTable)
+        private async Task DeleteFileLookup(string tmp_blocksetIdsTable, string tmp_metadataFilesetTable)
         {
             await this._connection
                                 .ExecuteAsync(

@@ -127,10 +127,10 @@ namespace Calbenex.DAL.Backup.Providers.RemoteVolumes
         /// Finds names that have a Deleted or Deleting row and also another row in a live state.
         /// Each distinct name/state pair among the live rows comes back once.
         /// </summary>
-        public async Task<IEnumerable<DuplicatedRemoveVolume>> GetDuplicateAsync() =>
+        public async Task<IEnumerable<DuplicatedRemoteVolume>> GetDuplicateAsync() =>
             //https://github.com/duplicati/duplicati/blob/d9f5a278f4cf23ab58ff2d094de7fd6f688fcfdd/Duplicati/Library/Main/Database/LocalDatabase.cs#L1549
             await this._connection
-            .QueryAsync<DuplicatedRemoveVolume>(
+            .QueryAsync<DuplicatedRemoteVolume>(
                     @"
                 SELECT DISTINCT Name, State
                 FROM Remotevolume
@@ -141,7 +141,7 @@ namespace Calbenex.DAL.Backup.Providers.RemoteVolumes
                     new { Deleted = "Deleted", Deleting = "Deleting" }
             );
 
-        public class DuplicatedRemoveVolume
+        public class DuplicatedRemoteVolume
         {
             public string Name { get; set; }
 
@@ -179,7 +179,7 @@ namespace Calbenex.DAL.Backup.Providers.RemoteVolumes
         }
 
         //https://github.com/duplicati/duplicati/blob/d9f5a278f4cf23ab58ff2d094de7fd6f688fcfdd/Duplicati/Library/Main/Database/LocalDatabase.cs#L1422
-        public async Task UpdateAsync(RemoteVolume remoteOperation)
+        public async Task UpdateAsync(RemoteVolume remoteVolume)
         {
             // Rows are matched by Name, not ID, so the name must identify exactly one row.
             int rowsAffected =
@@ -187,11 +187,11 @@ namespace Calbenex.DAL.Backup.Providers.RemoteVolumes
                         .ExecuteAsync("UPDATE Remotevolume SET OperationID = @OperationID, State = @State, Hash = @Hash, Size = @Size WHERE Name = @Name",
                     new
                     {
-                        remoteOperation.OperationID,
-                        remoteOperation.State,
-                        remoteOperation.Hash,
-                        remoteOperation.Size,
-                        remoteOperation.Name
+                        remoteVolume.OperationID,
+                        remoteVolume.State,
+                        remoteVolume.Hash,
+                        remoteVolume.Size,
+                        remoteVolume.Name
                     });
 
             // Zero means no such name. More than one means the name is duplicated, and every one
@@ -203,14 +203,14 @@ namespace Calbenex.DAL.Backup.Providers.RemoteVolumes
 
             // A grace time of zero or less leaves the stored value as it is, so this path can
             // never reset it.
-            if (remoteOperation.DeleteGraceTime > 0)
+            if (remoteVolume.DeleteGraceTime > 0)
             {
                 rowsAffected = await this._connection
                         .ExecuteAsync("UPDATE RemoteVolume SET DeleteGraceTime = @DeleteGraceTime WHERE \"Name\" = @Name",
                         new
                         {
-                            remoteOperation.DeleteGraceTime,
-                            remoteOperation.Name
+                            remoteVolume.DeleteGraceTime,
+                            remoteVolume.Name
                         });
 
                 if (rowsAffected != 1)
