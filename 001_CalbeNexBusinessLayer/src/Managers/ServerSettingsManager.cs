@@ -90,20 +90,20 @@ namespace CalbeNex.BusinessLayer.Managers
         /// <returns>The wanted backup ssh key.</returns>
         public async Task<string> GetSshKey()
         {
-            var backupPath = await _settingProvider.GetGlobalBackupSettingAsync(Settings.SSH_KEY_FILEPATH);
+            var sshKeyPath = await _settingProvider.GetGlobalBackupSettingAsync(Settings.SSH_KEY_FILEPATH);
             
-            if (string.IsNullOrEmpty(backupPath))
+            if (string.IsNullOrEmpty(sshKeyPath))
             {
                 return null;
             }
             
             try
             {
-                return File.ReadAllText(backupPath);
+                return File.ReadAllText(sshKeyPath);
             }
             catch (Exception e)
             {
-                throw new ArgumentException(string.Format("Could not read ssh-key from file with path: {0}", backupPath), e);
+                throw new ArgumentException(string.Format("Could not read ssh-key from file with path: {0}", sshKeyPath), e);
             }
         }
         
