@@ -1,5 +1,5 @@
 -- Stand-in for the local database of one backup, which the backup engine (not part of this
--- project) creates. Only the tables and columns that 003_CalbenexDALBackup queries are here.
+-- project) creates. Only the tables and columns that Calbenex.DAL.Backup queries are here.
 CREATE TABLE "Remotevolume" (
     "ID" INTEGER PRIMARY KEY,
     "OperationID" INTEGER,
